@@ -175,7 +175,7 @@ namespace KactusAppServer
         public static ServiceHost AbrirServidor(int pPuerto)
         {
             ServiceHost host = new ServiceHost(typeof(VicapService));
-            host.AddServiceEndpoint(typeof(IVicapService), new NetTcpBinding(SecurityMode.None),
+            host.AddServiceEndpoint(typeof(IVicapService), new NetTcpBinding(SecurityMode.Transport),
                 "net.tcp://localhost:" + pPuerto + "/IVicapService");
             host.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
             host.Open();
