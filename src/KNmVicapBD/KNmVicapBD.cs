@@ -3,7 +3,6 @@ using System;
 using System.Runtime.InteropServices;
 
 using KactusDiscovery;
-using Microsoft.VisualBasic; 
 using KNmVicapBD.ServiceReference;
 
 namespace KNmVicapBD
@@ -45,7 +44,7 @@ namespace KNmVicapBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            this.com = new KactusDiscovery.ServiceWrapper<IVicapService>(valueA, valueB).Channel;
+            this.com = new ServiceWrapper<IVicapService>(valueA, valueB).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
