@@ -57,11 +57,11 @@ namespace KNmVicapBD
 
             try
             {
-                d = (object)com.AS_ApplyUpdates(ProviderName,Delta,MaxErrors, out ErrorCount, ref OwnerData);
+                d = com.AS_ApplyUpdates(ProviderName,Delta,MaxErrors, out ErrorCount, ref OwnerData);
 
                 if (d == null)
                 {
-                    return (object)DBNull.Value;
+                    return DBNull.Value;
                 }
                 else
                 {
@@ -80,7 +80,7 @@ namespace KNmVicapBD
 
                 if (d == null)
                 {
-                    return (object)DBNull.Value;
+                    return DBNull.Value;
                 }
                 else
                 {
@@ -94,7 +94,7 @@ namespace KNmVicapBD
 
                 if (d == null)
                 {
-                    return (object)DBNull.Value;
+                    return DBNull.Value;
                 }
                 else
                 {
@@ -132,7 +132,7 @@ namespace KNmVicapBD
             try
             {
 
-                d = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref n, ref OwnerData);
+                d = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref n, ref OwnerData);
                 Params = "";
                 return d;
             }
@@ -144,14 +144,14 @@ namespace KNmVicapBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                d = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref n, ref OwnerData);
+                d = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref n, ref OwnerData);
                 Params = "";
                 return d;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                d = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref n, ref OwnerData);
+                d = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref n, ref OwnerData);
                 Params = "";
                 return d;
             }
@@ -325,13 +325,13 @@ namespace KNmVicapBD
              }
             catch (System.ServiceModel.CommunicationException e)
             {
-                 p_data_out = (object)0;
+                 p_data_out = 0;
                  p_txtError = e.Message;
                  return 0;
             }
             catch (System.TimeoutException t)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = t.Message;
                 return 0;
             }
@@ -463,8 +463,7 @@ namespace KNmVicapBD
             {
                 object[] outcedura = (object[])pDataIN;
 
-                int retorno = com.GenerarRMT(outcedura);
-                return retorno;
+                return com.GenerarRMT(outcedura);
             }
             catch (System.ServiceModel.FaultException e)
             {
