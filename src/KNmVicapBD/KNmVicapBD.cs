@@ -344,15 +344,15 @@ namespace KNmVicapBD
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] outcedura;
+            object[] pin;
             if (pDataIN is DBNull)
             {
-                 outcedura = new object[1];
-                 outcedura[0] = "";
+                 pin = new object[1];
+                 pin[0] = "";
             }
             else
             {
-                outcedura = (object[])pDataIN;
+                pin = (object[])pDataIN;
             }
 
 
@@ -360,7 +360,7 @@ namespace KNmVicapBD
             {
 
                 object[] pout;
-                int retorno = com.Generic(outcedura, out pout);
+                int retorno = com.Generic(pin, out pout);
                 pDataOUT = pout;
                 return retorno;
             }
@@ -434,9 +434,9 @@ namespace KNmVicapBD
         {
             try
             {
-                object[] outcedura = (object[])pArrPrograma;
+                object[] pin = (object[])pArrPrograma;
                 object[] pout;
-                com.BuscarPathProgramaArreglo(outcedura, pStParams, pStTipUsua, pStCodUsua, out pout);
+                com.BuscarPathProgramaArreglo(pin, pStParams, pStTipUsua, pStCodUsua, out pout);
                 pDataOUT = pout;
             }
             catch (System.ServiceModel.FaultException e)
@@ -461,9 +461,9 @@ namespace KNmVicapBD
         {
             try
             {
-                object[] outcedura = (object[])pDataIN;
+                object[] pin = (object[])pDataIN;
 
-                return com.GenerarRMT(outcedura);
+                return com.GenerarRMT(pin);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -487,9 +487,9 @@ namespace KNmVicapBD
         {
             try
             {
-                object[] outcedura = (object[])pDataIN;
+                object[] pin = (object[])pDataIN;
 
-                com.AsignaEmpresa(outcedura);
+                com.AsignaEmpresa(pin);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -511,15 +511,15 @@ namespace KNmVicapBD
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] outcedura;
+            object[] pin;
             object[] pout;
             int retorno;
             try
             {
 
-                 outcedura = (object[])pDataIN;
+                 pin = (object[])pDataIN;
 
-                 retorno = com.EjecutarSQL(outcedura, out pout, out pStError);
+                 retorno = com.EjecutarSQL(pin, out pout, out pStError);
                 pDataOUT = pout; 
                 return retorno;
             }
@@ -530,18 +530,18 @@ namespace KNmVicapBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                 outcedura = (object[])pDataIN;
+                 pin = (object[])pDataIN;
 
-                 retorno = com.EjecutarSQL(outcedura, out pout, out pStError);
+                 retorno = com.EjecutarSQL(pin, out pout, out pStError);
                 pDataOUT = pout; 
                 return retorno;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                 outcedura = (object[])pDataIN;
+                 pin = (object[])pDataIN;
 
-                 retorno = com.EjecutarSQL(outcedura, out pout, out pStError);
+                 retorno = com.EjecutarSQL(pin, out pout, out pStError);
                 pDataOUT = pout; 
                 return retorno;
             }
