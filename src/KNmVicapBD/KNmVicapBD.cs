@@ -19,8 +19,8 @@ namespace KNmVicapBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -32,7 +32,7 @@ namespace KNmVicapBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB );
+            Set_Appserver(g_servidor, g_puerto );
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -40,11 +40,11 @@ namespace KNmVicapBD
 
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            this.com = new ServiceWrapper<IVicapService>(valueA, valueB).Channel;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
+            this.com = new ServiceWrapper<IVicapService>(pStServidor, pStPuerto).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

@@ -2,15 +2,15 @@ using System.ServiceModel;
 
 namespace KactusDiscovery
 {
-    // Abre el canal WCF hacia el servidor de aplicaciones Kactus: valueA es el host, valueB el puerto.
+    // Abre el canal WCF hacia el servidor de aplicaciones Kactus.
     public class ServiceWrapper<T>
     {
         private T g_channel;
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string pStServidor, string pStPuerto)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + pStServidor + ":" + pStPuerto + "/" + typeof(T).Name));
             g_channel = factory.CreateChannel();
         }
 
